@@ -103,7 +103,7 @@ namespace UnityEngine
             newParent?.children.Add(this);
         }
 
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+        public IEnumerator GetEnumerator() => children.GetEnumerator();
     }
 
     public class RectTransform : Transform
