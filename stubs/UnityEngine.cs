@@ -55,7 +55,6 @@ namespace UnityEngine
         public GameObject(string name) { this.name = name; AddComponent<RectTransform>(); }
 
         public Transform transform => (Transform)components[0];
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) { active = value; }
 

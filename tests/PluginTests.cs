@@ -34,7 +34,8 @@ public class PluginTests
         return Gui.m_splitSlider;
     }
 
-    static Button MaxButton() => Array.Find(Gui.GetComponentsInChildren<Button>(true), b => b.name == "SplitToWeightButton");
+    static Button Named(string name) => Array.Find(Gui.GetComponentsInChildren<Button>(true), b => b.name == name);
+    static Button MaxButton() => Named("SplitToWeightButton");
 
     static string Output(Action run)
     {
@@ -66,7 +67,7 @@ public class PluginTests
     public void ButtonIsACopyOfTheOkButtonBesideTheSlider()
     {
         Slider slider = Open(200f, 2.5f);
-        Button ok = Array.Find(Gui.GetComponentsInChildren<Button>(true), b => b.name == "OK");
+        Button ok = Named("OK");
         bool okClicked = false;
         ok.onClick.AddListener(() => okClicked = true);
         UnityEngine.Object.Destroy(MaxButton().gameObject);
