@@ -71,14 +71,17 @@ public class PluginTests
         bool okClicked = false;
         ok.onClick.AddListener(() => okClicked = true);
         UnityEngine.Object.Destroy(MaxButton().gameObject);
+        SplitToWeightPlugin.ButtonLabel.Value = "Fit";
+        (SplitToWeightPlugin.ButtonWidth.Value, SplitToWeightPlugin.ButtonHeight.Value) = (80f, 20f);
+        (SplitToWeightPlugin.ButtonX.Value, SplitToWeightPlugin.ButtonY.Value) = (-50f, 10f);
 
         Open(200f, 2.5f);
         Button button = MaxButton();
         Text label = button.GetComponentsInChildren<Text>(true)[0];
-        Assert.Equal(("OK Text", "Max"), (label.name, label.text));
+        Assert.Equal(("OK Text", "Fit"), (label.name, label.text));
         Assert.Same(slider.transform.parent, button.transform.parent);
-        Assert.Equal(new Vector2(70f, 30f), button.GetComponent<RectTransform>().sizeDelta);
-        Assert.Equal(slider.transform.localPosition + new Vector3(120f, 30f, 0f), button.transform.localPosition);
+        Assert.Equal(new Vector2(80f, 20f), button.GetComponent<RectTransform>().sizeDelta);
+        Assert.Equal(slider.transform.localPosition + new Vector3(-50f, 10f, 0f), button.transform.localPosition);
         Assert.Null(button.GetComponent<UIGamePad>());
         Assert.Equal(40f, Click(slider));
         Assert.False(okClicked);
