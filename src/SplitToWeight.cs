@@ -21,7 +21,7 @@ namespace SplitToWeight
         internal static ConfigEntry<bool> AutoApply;
         internal static ConfigEntry<KeyCode> Hotkey;
         internal static ConfigEntry<string> ButtonLabel;
-        internal static ConfigEntry<float> ButtonX, ButtonY, ButtonWidth, ButtonHeight;
+        internal static ConfigEntry<float> ButtonOffsetX, ButtonOffsetY, ButtonWidth, ButtonHeight;
         internal static ConfigEntry<bool> DumpHierarchy;
 
         void Awake()
@@ -34,11 +34,11 @@ namespace SplitToWeight
             Hotkey = Config.Bind("General", "Hotkey", KeyCode.None,
                 "Optional key that sets the slider to the max that fits. None = disabled.");
 
-            ButtonLabel  = Config.Bind("Button", "Label",   "Max", "Text on the button.");
-            ButtonX      = Config.Bind("Button", "OffsetX", 120f,  "Horizontal offset from the slider's center.");
-            ButtonY      = Config.Bind("Button", "OffsetY", 30f,   "Vertical offset from the slider's center (positive = up).");
-            ButtonWidth  = Config.Bind("Button", "Width",   70f,   "Button width.");
-            ButtonHeight = Config.Bind("Button", "Height",  30f,   "Button height.");
+            ButtonLabel   = Config.Bind("Button", "Label",   "Max", "Text on the button.");
+            ButtonOffsetX = Config.Bind("Button", "OffsetX", 120f,  "Horizontal offset from the slider's center.");
+            ButtonOffsetY = Config.Bind("Button", "OffsetY", 30f,   "Vertical offset from the slider's center (positive = up).");
+            ButtonWidth   = Config.Bind("Button", "Width",   70f,   "Button width.");
+            ButtonHeight  = Config.Bind("Button", "Height",  30f,   "Button height.");
 
             DumpHierarchy = Config.Bind("Debug", "DumpHierarchy", false,
                 "Logs split-dialog diagnostics once, to help fix problems.");
@@ -254,7 +254,7 @@ namespace SplitToWeight
             rt.anchorMax = center;
             rt.pivot = new Vector2(0.5f, 0.5f);
             rt.sizeDelta = new Vector2(SplitToWeightPlugin.ButtonWidth.Value, SplitToWeightPlugin.ButtonHeight.Value);
-            rt.localPosition = sr.localPosition + new Vector3(SplitToWeightPlugin.ButtonX.Value, SplitToWeightPlugin.ButtonY.Value, 0f);
+            rt.localPosition = sr.localPosition + new Vector3(SplitToWeightPlugin.ButtonOffsetX.Value, SplitToWeightPlugin.ButtonOffsetY.Value, 0f);
         }
 
         // Set either kind of text through its "text" property.

@@ -73,7 +73,7 @@ public class PluginTests
         UnityEngine.Object.Destroy(MaxButton().gameObject);
         SplitToWeightPlugin.ButtonLabel.Value = "Fit";
         (SplitToWeightPlugin.ButtonWidth.Value, SplitToWeightPlugin.ButtonHeight.Value) = (80f, 20f);
-        (SplitToWeightPlugin.ButtonX.Value, SplitToWeightPlugin.ButtonY.Value) = (-50f, 10f);
+        (SplitToWeightPlugin.ButtonOffsetX.Value, SplitToWeightPlugin.ButtonOffsetY.Value) = (-50f, 10f);
 
         Open(200f, 2.5f);
         Button button = MaxButton();
