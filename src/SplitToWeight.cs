@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
@@ -160,20 +159,18 @@ namespace SplitToWeight
             }
 
             // No field matched, so look for an active slider whose path mentions "split".
-            var candidates = new List<Slider>();
             // false skips inactive sliders, so a hidden slider elsewhere in the GUI is never
             // picked.
-            Slider[] all = gui.GetComponentsInChildren<Slider>(false);
-            foreach (Slider s in all)
+            Slider[] candidates = gui.GetComponentsInChildren<Slider>(false);
+            foreach (Slider s in candidates)
             {
-                candidates.Add(s);
                 if (GetPath(s.transform).ToLowerInvariant().Contains("split"))
                     return s;
             }
 
             // A lone active slider is accepted even without "split" in its path. With several and
             // no match, none is guessed; their paths are logged instead.
-            if (candidates.Count == 1) return candidates[0];
+            if (candidates.Length == 1) return candidates[0];
 
             foreach (Slider s in candidates)
                 SplitToWeightPlugin.Log.LogInfo("Active slider candidate: " + GetPath(s.transform));
